@@ -2,6 +2,7 @@ using System;
 using System.Text;
 using System.Runtime.InteropServices;
 using System.Globalization;
+using FTR;
 
 namespace ScanAPIHelper
 {
