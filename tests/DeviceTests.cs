@@ -27,6 +27,24 @@ namespace Tests
         }
 
         [Fact]
+        public void CloseReleasesTheScannerForTheNextOpen()
+        {
+            using (Device device = new Device())
+            {
+                device.Open();
+
+                device.Close();
+
+                Assert.Throws<InvalidOperationException>(() => device.IsFingerPresent);
+                using (Device other = new Device())
+                {
+                    other.Open();
+                }
+                device.Open();
+            }
+        }
+
+        [Fact]
         public void OpenOnAnInterfaceChecksItsRange()
         {
             using (Device device = new Device())
@@ -181,6 +199,8 @@ namespace Tests
 
                 Assert.False(device.IsFingerPresent);
                 Assert.NotEqual(0, device.LastErrorCode);
+                device.Close();
+                device.Open();
             }
             Assert.Equal("2.5", new Sdk::ScanAPIHelper.Version { wMajorVersionHi = 2, wMajorVersionLo = 5, wMinorVersionHi = -1 }.ToString());
         }

@@ -119,6 +119,9 @@ namespace ScanAPIHelper
             IntPtr hDevice = m_hDevice;
             if (hDevice == IntPtr.Zero)
                 throw new System.InvalidOperationException();
+
+            ScanAPI.ftrScanCloseDevice(hDevice);
+            m_hDevice = IntPtr.Zero;
         }
 
         unsafe public bool DetectFakeFinger

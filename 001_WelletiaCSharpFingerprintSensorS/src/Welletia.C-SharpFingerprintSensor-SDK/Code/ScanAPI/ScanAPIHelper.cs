@@ -217,6 +217,9 @@ namespace ScanAPIHelper
             IntPtr hDevice = m_hDevice;
             if (hDevice == IntPtr.Zero)
                 throw new System.InvalidOperationException();
+
+            ScanAPI.ftrScanCloseDevice(hDevice);
+            m_hDevice = IntPtr.Zero;
         }
 
         public bool DetectFakeFinger
