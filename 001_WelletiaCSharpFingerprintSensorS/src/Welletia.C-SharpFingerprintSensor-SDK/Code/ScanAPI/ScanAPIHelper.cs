@@ -233,7 +233,7 @@ namespace ScanAPIHelper
 
                 m_LastErrorCode = 0;
                 if (ScanAPI.ftrScanSetOptions(hDevice, OptionDetectFakeFinger,
-                    (uint)(value ? 0x01 : 0)) == 0)
+                    value ? OptionDetectFakeFinger : 0) == 0)
                 {
                     uint last_error_code = ScanAPI.GetLastError();
                     m_LastErrorCode = (int)last_error_code;
@@ -253,7 +253,7 @@ namespace ScanAPIHelper
 
                 m_LastErrorCode = 0;
                 if (ScanAPI.ftrScanSetOptions(hDevice, OptionFastFingerDetectMethod,
-                    (uint)(value ? 0x02 : 0)) == 0)
+                    value ? OptionFastFingerDetectMethod : 0) == 0)
                 {
                     uint last_error_code = ScanAPI.GetLastError();
                     m_LastErrorCode = (int)last_error_code;
@@ -273,7 +273,7 @@ namespace ScanAPIHelper
 
                 m_LastErrorCode = 0;
                 if (ScanAPI.ftrScanSetOptions(hDevice, OptionReceiveLongImage,
-                    (uint)(value ? 0x04 : 0)) == 0)
+                    value ? OptionReceiveLongImage : 0) == 0)
                 {
                     uint last_error_code = ScanAPI.GetLastError();
                     m_LastErrorCode = (int)last_error_code;
