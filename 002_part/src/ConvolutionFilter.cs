@@ -57,7 +57,6 @@ namespace ImageProcessingTools
             ImageMatrix matrix = new ImageMatrix(img.Width, img.Height);
             int upper = this.Height / 2, left= this.Width / 2;
             int localSum;
-            double tmp;
             for (int y = 0; y < img.Height; y++)
             {
                 for (int x = 0; x < img.Width; x++)
@@ -77,8 +76,7 @@ namespace ImageProcessingTools
                             }
                         }
                     }
-                    tmp = 1.0 * localSum / this.Factor;
-                    matrix[y, x] = Convert.ToInt32(Math.Round(tmp));
+                    matrix[y, x] = Convert.ToInt32(Math.Round(1.0 * localSum / this.Factor));
                 }
             }
             return matrix;

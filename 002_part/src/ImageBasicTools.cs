@@ -9,10 +9,8 @@ namespace ImageProcessingTools
         public static unsafe void Invert(Bitmap bmp)
         {
             BitmapData bd = bmp.LockBits(new Rectangle(0, 0, bmp.Width, bmp.Height), ImageLockMode.ReadWrite, PixelFormat.Format24bppRgb);
-            int stride = bd.Stride;
-            IntPtr scan = bd.Scan0;
-            byte* a = (byte*)(void*)scan;
-            int nOffset = stride - bmp.Width * 3;
+            byte* a = (byte*)bd.Scan0;
+            int nOffset = bd.Stride - bmp.Width * 3;
             int nWidth = bmp.Width * 3;
             for (int yOffset = 0; yOffset < bmp.Height; yOffset++)
             {
@@ -29,10 +27,8 @@ namespace ImageProcessingTools
         public static unsafe void ConvertToGrayScale(Bitmap bmp)
         {
             BitmapData bd = bmp.LockBits(new Rectangle(0, 0, bmp.Width, bmp.Height), ImageLockMode.ReadWrite, PixelFormat.Format24bppRgb);
-            int stride = bd.Stride;
-            IntPtr scan = bd.Scan0;
-            byte* a = (byte*)(void*)scan;
-            int nOffset = stride - bmp.Width * 3;
+            byte* a = (byte*)bd.Scan0;
+            int nOffset = bd.Stride - bmp.Width * 3;
             byte blue, green, red;
             for (int yOffset = 0; yOffset < bmp.Height; yOffset++)
             {

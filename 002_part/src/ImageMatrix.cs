@@ -10,13 +10,11 @@ namespace ImageProcessingTools
         public unsafe ImageMatrix(Bitmap bmp)
         {
             BitmapData bd = bmp.LockBits(new Rectangle(0, 0, bmp.Width, bmp.Height), ImageLockMode.ReadWrite, PixelFormat.Format24bppRgb);
-            int stride = bd.Stride;
-            IntPtr scan = bd.Scan0;
             this.Height = bmp.Height;
             this.Width = bmp.Width;
             this.pixels = new int[bmp.Height, bmp.Width];
-            byte* a = (byte*)(void*)scan;
-            int nOffset = stride - bmp.Width * 3;
+            byte* a = (byte*)bd.Scan0;
+            int nOffset = bd.Stride - bmp.Width * 3;
             byte blue, green, red;
             for (int yOffset = 0; yOffset < bmp.Height; yOffset++)
             {
@@ -68,10 +66,8 @@ namespace ImageProcessingTools
         {
             Bitmap bmp = new Bitmap(Width, Height, PixelFormat.Format24bppRgb);
             BitmapData bd = bmp.LockBits(new Rectangle(0, 0, bmp.Width, bmp.Height), ImageLockMode.ReadWrite, PixelFormat.Format24bppRgb);
-            int stride = bd.Stride;
-            IntPtr scan = bd.Scan0;
-            byte* a = (byte*)(void*)scan;
-            int nOffset = stride - bmp.Width * 3;
+            byte* a = (byte*)bd.Scan0;
+            int nOffset = bd.Stride - bmp.Width * 3;
             byte colour;
             for (int yOffset = 0; yOffset < Height; yOffset++)
             {
